@@ -52,8 +52,9 @@ namespace SealantTool
             CommandManager.Instance.AddConsoleCommand(new SetSealCommand());
 
             // All Harmony patch classes in this assembly are applied under the plugin id, so
-            // UnpatchSelf in OnDestroy removes exactly these.
-            _harmony = Harmony.CreateAndPatchAll(typeof(Plugin).Assembly, PluginId);
+            // UnpatchAll(PluginId) in OnDestroy removes exactly these.
+            _harmony = new Harmony(PluginId);
+            _harmony.PatchAll(typeof(Plugin).Assembly);
         }
 
         /// <summary>
@@ -74,7 +75,7 @@ namespace SealantTool
 
         private void OnDestroy()
         {
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(PluginId);
         }
     }
 }

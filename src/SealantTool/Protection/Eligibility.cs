@@ -3,7 +3,6 @@ using System.Linq;
 using SealantTool.Config;
 using Jotunn.Managers;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace SealantTool.Protection
 {
