@@ -27,6 +27,7 @@ namespace BepInEx
         protected BaseUnityPlugin()
         {
             var info = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin));
+            new ManualLogSource("BepInEx").LogInfo($"Loading [{info.Name} {info.Version}]");
             Logger = new ManualLogSource(info.Name);
             Config = new ConfigFile(Path.Combine("BepInEx", "config", info.GUID + ".cfg"));
         }
@@ -61,7 +62,6 @@ namespace BepInEx.Configuration
     public class ConfigDescription(string description, object acceptableValues = null, params object[] tags)
     {
         public string Description { get; } = description;
-        public object[] Tags { get; } = tags;
     }
 
     /// <summary>Reads "[Section]" and "Key = value" lines; writes every bound entry back.</summary>

@@ -243,7 +243,7 @@ public class Console : MonoBehaviour
 
 public static class MessageHud
 {
-    public enum MessageType { TopLeft, Center }
+    public enum MessageType { TopLeft }
 
     public static readonly List<string> s_shown = new();
 }

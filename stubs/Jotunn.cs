@@ -17,9 +17,9 @@ namespace Jotunn
 
 namespace Jotunn.Utils
 {
-    public enum CompatibilityLevel { NotEnforced, EveryoneMustHaveMod }
+    public enum CompatibilityLevel { EveryoneMustHaveMod }
 
-    public enum VersionStrictness { None, Major, Minor, Patch }
+    public enum VersionStrictness { Minor }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class NetworkCompatibility(CompatibilityLevel level, VersionStrictness strictness) : Attribute { }

@@ -204,14 +204,13 @@ namespace UnityEngine
     public class Collider : Component
     {
         internal static readonly List<Collider> s_all = new();
-        public Vector3 center;
         public Vector3 size = Vector3.one;
 
         public Collider() => s_all.Add(this);
 
         internal float Distance(Vector3 origin, Vector3 direction)
         {
-            Vector3 low = transform.position + center - size * 0.5f, high = low + size;
+            Vector3 low = transform.position - size * 0.5f, high = low + size;
             float near = 0f, far = float.PositiveInfinity;
             Slab(origin.x, direction.x, low.x, high.x);
             Slab(origin.y, direction.y, low.y, high.y);

@@ -13,12 +13,13 @@ public class SealTests
         var floor = Play.Spawn("wood_floor");
         Play.Player.m_inventory.AddItem(Play.Item("WaterSealant").m_itemData.m_shared.m_name, 2);
         Play.Hold("Sealer", "SealantTool_WaterSeal");
+        int sealants = Play.Count("WaterSealant");
         float stamina = Play.Player.m_stamina, durability = Play.Player.GetRightItem().m_durability;
         int objects = ZNetScene.instance.m_instances.Count;
 
         Assert.False(Play.Place(floor));
         Assert.True(Play.Sealed(floor));
-        Assert.Equal(1, Play.Count("WaterSealant"));
+        Assert.Equal(sealants - 1, Play.Count("WaterSealant"));
         Assert.True(Play.Player.m_stamina < stamina);
         Assert.True(Play.Player.GetRightItem().m_durability < durability);
         Assert.Equal("swing_hammer", Play.Player.m_zanim.m_lastTrigger);
