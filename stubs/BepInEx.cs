@@ -89,7 +89,7 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription description)
         {
             var entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
-            if (m_read.TryGetValue(section + "." + key, out string text)) entry.BoxedValue = ConfigEntryBase.Parse(text, typeof(T));
+            if (m_read.TryGetValue(section + "." + key, out string text)) entry.m_value = (T)ConfigEntryBase.Parse(text, typeof(T));
             m_entries.Add(entry);
             Save();
             return entry;
@@ -116,7 +116,7 @@ namespace BepInEx.Configuration
         public string Key { get; } = key;
         public object DefaultValue { get; } = defaultValue;
         public ConfigDescription Description { get; } = description;
-        public abstract object BoxedValue { get; set; }
+        public abstract object BoxedValue { get; }
 
         /// <summary>Colours are written as hex RRGGBBAA, all else as text.</summary>
         internal static string Write(object value) => value is Color c
@@ -133,7 +133,7 @@ namespace BepInEx.Configuration
     public sealed class ConfigEntry<T>(ConfigFile file, string section, string key, T defaultValue, ConfigDescription description)
         : ConfigEntryBase(file, section, key, defaultValue, description)
     {
-        private T m_value = defaultValue;
+        internal T m_value = defaultValue;
 
         public event EventHandler SettingChanged;
 
@@ -149,7 +149,7 @@ namespace BepInEx.Configuration
             }
         }
 
-        public override object BoxedValue { get => m_value; set => Value = (T)value; }
+        public override object BoxedValue => m_value;
     }
 }
 
