@@ -34,7 +34,7 @@ namespace SealantTool.Patches
 
             var il = new List<CodeInstruction>(instructions);
             int compareAt = -1;
-            int leakyStrings = 0;
+            int leakyChecks = 0;
             // Counts only CompareTag calls directly after a "leaky" literal; a tag loaded any
             // other way is not found.
             for (int i = 1; i < il.Count; i++)
@@ -43,15 +43,15 @@ namespace SealantTool.Patches
                     if (il[i].Calls(compareTag))
                     {
                         compareAt = i;
-                        leakyStrings++;
+                        leakyChecks++;
                     }
             }
 
             // Zero or several matches leave the method untouched, since replacing the wrong call
             // would change unrelated checks.
-            if (leakyStrings != 1)
+            if (leakyChecks != 1)
             {
-                Plugin.Log.LogError($"{original.DeclaringType?.Name}.{original.Name}: expected 1 leaky check, found {leakyStrings}; sealed pieces won't act as roofs there.");
+                Plugin.Log.LogError($"{original.DeclaringType?.Name}.{original.Name}: expected 1 leaky check, found {leakyChecks}; sealed pieces won't act as roofs there.");
                 return il;
             }
 

@@ -107,16 +107,16 @@ namespace SealantTool.Tool
         {
             // The right-hand item is the selected Sealer; its attack data drives the swing, eitr
             // and durability cost.
-            var hammer = player.GetRightItem();
+            var sealer = player.GetRightItem();
 
             player.FaceLookDirection();
-            player.m_zanim.SetTrigger(hammer.m_shared.m_attack.m_attackAnimation);
+            player.m_zanim.SetTrigger(sealer.m_shared.m_attack.m_attackAnimation);
             target.m_placeEffect.Create(target.transform.position, target.transform.rotation, null, 1f, -1, player.GetZDOID());
 
             player.UseStamina(player.GetBuildStamina());
-            player.UseEitr(hammer.m_shared.m_attack.m_attackEitr);
-            if (hammer.m_shared.m_useDurability)
-                hammer.m_durability -= hammer.m_shared.m_useDurabilityDrain * Game.m_durabilityRate;
+            player.UseEitr(sealer.m_shared.m_attack.m_attackEitr);
+            if (sealer.m_shared.m_useDurability)
+                sealer.m_durability -= sealer.m_shared.m_useDurabilityDrain * Game.m_durabilityRate;
         }
 
         private static void Say(Player player, string token, Piece target) =>

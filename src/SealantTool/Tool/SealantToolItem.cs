@@ -183,8 +183,8 @@ namespace SealantTool.Tool
         /// </summary>
         private static void SetPlaceLabel(string label)
         {
-            foreach (var label2 in s_placeLabels)
-                if (label2 && label2.text != label) label2.text = label;
+            foreach (var placeLabel in s_placeLabels)
+                if (placeLabel && placeLabel.text != label) placeLabel.text = label;
         }
 
         // The place labels are found by their token or its localized text; the other entries in
