@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Jotunn.Entities;
 using SealantTool.Protection;
 using UnityEngine;
@@ -30,10 +31,9 @@ internal sealed class CheckSealCommand : ConsoleCommand
         // Relies on every ProtectionFlag having an entry in Sealants; First throws otherwise.
         string? sealant = held == null
             ? "none"
-            : System.Linq.Enumerable.First(DebugCommands.Sealants, s => s.Value == held.Value).Key;
+            : DebugCommands.Sealants.First(s => s.Value == held.Value).Key;
 
-        string eligibility = string.Join(" ", System.Linq.Enumerable.Select(
-            DebugCommands.Sealants,
+        string eligibility = string.Join(" ", DebugCommands.Sealants.Select(
             s => $"canSeal({s.Key})={Eligibility.CheckSeal(zdo, s.Value)}"));
 
         // The same roof check the rain timer uses.

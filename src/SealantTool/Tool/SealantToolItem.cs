@@ -4,6 +4,7 @@ using HarmonyLib;
 using Jotunn.Configs;
 using Jotunn.Entities;
 using Jotunn.Managers;
+using SealantTool.Config;
 using SealantTool.Items;
 using SealantTool.Protection;
 using UnityEngine;
@@ -243,11 +244,11 @@ namespace SealantTool.Tool
 
             Color? color = null;
             if (ProtectionStore.SealantOf(zdo) != null)
-                color = SealantTool.Config.SealantConfig.WaterSealColor.Value;
+                color = SealantConfig.WaterSealColor.Value;
             else if (player.GetSelectedPiece() is Piece selected && selected
                      && SealantToolItem.SealEntries.TryGetValue(Utils.GetPrefabName(selected.gameObject), out ProtectionFlag flag)
                      && Eligibility.CheckSeal(zdo, flag) == SealRefusal.None)
-                color = SealantTool.Config.SealantConfig.UnsealedColor.Value;
+                color = SealantConfig.UnsealedColor.Value;
 
             var gameObject = __instance.gameObject;
             if (color is Color c)
