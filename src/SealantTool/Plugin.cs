@@ -28,7 +28,7 @@ namespace SealantTool
     {
         public const string PluginId = "SealantTool";
         public const string PluginName = "Sealant Tool";
-        public const string PluginVersion = "0.3.1";
+        public const string PluginVersion = ModVersion.Value;
 
         internal static BepInEx.Logging.ManualLogSource Log;
 

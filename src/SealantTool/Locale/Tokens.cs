@@ -62,7 +62,6 @@ internal static class Tokens
     internal static void Register()
     {
         // Only English is registered; other languages fall back to these texts.
-        var en = LocalizationManager.Instance.GetLocalization();
-        en.AddTranslation("English", English());
+        LocalizationManager.Instance.GetLocalization().AddTranslation("English", English());
     }
 }
