@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Jotunn.Managers;
 using SealantTool;
+using SealantTool.Config;
 using UnityEngine;
 
 /// <summary>
@@ -12,12 +13,7 @@ using UnityEngine;
 public static class Host
 {
     /// <summary>The roof pieces the plug-in lists by default; all leak and wear in rain.</summary>
-    private static readonly string[] RoofPieces =
-    {
-        "wood_floor", "wood_floor_1x1", "ashwood_floor_2x2", "ashwood_floor_1x1", "ashwood_deco_floor",
-        "wood_stair", "ashwood_stair", "piece_dvergr_spiralstair", "piece_dvergr_spiralstair_right",
-        "wood_stepladder", "wood_wall_log", "wood_wall_log_4x0.5", "wood_pole_log", "wood_pole_log_4",
-    };
+    private static readonly string[] RoofPieces = SealantConfig.ParseList(SealantConfig.DefaultWaterSealRoofPieces);
 
     private static GameObject s_prefabs;
     private static readonly List<GameObject> s_all = new();
